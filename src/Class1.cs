@@ -131,8 +131,8 @@ namespace PS2PROconfig
         }
 
         /// <summary>
-        /// Fails with false unless ConnectMCP2221A has opened a device. storage_select is passed
-        /// straight to every DLL call here; ConnectMCP2221A passes 1.
+        /// Fails with false unless ConnectMCP2221A has opened a device, or when the DLL rejects a
+        /// write. storage_select is passed straight to every DLL call here; ConnectMCP2221A passes 1.
         /// </summary>
         public bool setupMCP2221A_IO(byte storage_select)
         {
@@ -168,16 +168,16 @@ namespace PS2PROconfig
                     direction[3] = 0;
                    
                     Outputvalues[3] = 255;
-                    MCP2221.M_Mcp2221_SetGpioSettings(MCP2221Ptr, storage_select, enabled, direction, Outputvalues);
+                    if (MCP2221.M_Mcp2221_SetGpioSettings(MCP2221Ptr, storage_select, enabled, direction, Outputvalues) != 0) OPresult = false;
                     // The DAC reference has to be set before the DAC value, so the value is
                     // applied against the intended reference.
-                    MCP2221.M_Mcp2221_SetDacVref(MCP2221Ptr, storage_select, (byte)3);
-                    MCP2221.M_Mcp2221_SetDacValue(MCP2221Ptr, storage_select, (byte)2);
-                    // The read-back values in vref and adcvalue are never checked, so a failed
-                    // write is not detected here.
+                    if (MCP2221.M_Mcp2221_SetDacVref(MCP2221Ptr, storage_select, (byte)3) != 0) OPresult = false;
+                    if (MCP2221.M_Mcp2221_SetDacValue(MCP2221Ptr, storage_select, (byte)2) != 0) OPresult = false;
+                    // The read-back values in vref and adcvalue are never checked; a failed write
+                    // shows in its return code.
                     MCP2221.M_Mcp2221_GetDacVref(MCP2221Ptr, storage_select, ref vref);
                     MCP2221.M_Mcp2221_GetDacValue(MCP2221Ptr, storage_select, ref adcvalue);
-                    MCP2221.M_Mcp2221_SetAdcVref(MCP2221Ptr, storage_select, (byte)3);
+                    if (MCP2221.M_Mcp2221_SetAdcVref(MCP2221Ptr, storage_select, (byte)3) != 0) OPresult = false;
                 }
                 else
                 {
@@ -218,7 +218,7 @@ namespace PS2PROconfig
                 // even if Close throws.
                 device_connected = false;
 
-                if (MCP2221Ptr != null)
+                if (MCP2221Ptr != IntPtr.Zero)
                 {
                     MCP2221.M_Mcp2221_Close(MCP2221Ptr);
                 }
@@ -250,9 +250,9 @@ namespace PS2PROconfig
                 // device_connected false.
                 if (MCP2221.M_Mcp2221_GetLastError() == 0)
                 {
-                    // ToInt32 throws on a 64-bit process when the handle does not fit in 32 bits.
-                    // The catch then turns that into a false return.
-                    if (MCP2221Ptr.ToInt32() >= 0)
+                    // The handle is read as 64 bits, so an address above 32 bits neither throws nor
+                    // reads as negative.
+                    if (MCP2221Ptr.ToInt64() >= 0)
                     {
                         device_connected = true;
                         // The result of the IO setup is ignored, so a connect can return true even

@@ -1,7 +1,7 @@
 // Stand-in for the MCP2221A USB/I2C adapters and Microchip's managed DLL that drives them, which need
-// Windows and the device. It acts as MCP2221_ADAPTERS attached adapters (1 where unset), keeps what each
-// open handle is told, prints each change to standard output, and reads the three ADC channels from
-// MCP2221_ADC ("c1,c2,c3").
+// Windows and the device. It acts as MCP2221_ADAPTERS attached adapters (1 where unset), gives each open a
+// handle above 32 bits, as a 64-bit process's addresses are, keeps what each open handle is told, prints
+// each change to standard output, and reads the three ADC channels from MCP2221_ADC ("c1,c2,c3").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +15,7 @@ namespace mcp2221_dll_m
         private const int NotOpen = -1;
         private const int NoSuchDevice = -2;
         private static int lastError = 0;
-        private static int nextHandle = 1;
+        private static long nextHandle = 0x180000000;
         private static Dictionary<IntPtr, Adapter> open = new Dictionary<IntPtr, Adapter>();
 
         class Adapter
