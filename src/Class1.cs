@@ -141,7 +141,7 @@ namespace PS2PROconfig
             byte[] Outputvalues = new byte[4];
             bool OPresult = true;
             byte vref = 0;
-            byte adcvalue = 0;
+            byte dacvalue = 0;
             
             try
             {
@@ -173,10 +173,10 @@ namespace PS2PROconfig
                     // applied against the intended reference.
                     if (MCP2221.M_Mcp2221_SetDacVref(MCP2221Ptr, storage_select, (byte)3) != 0) OPresult = false;
                     if (MCP2221.M_Mcp2221_SetDacValue(MCP2221Ptr, storage_select, (byte)2) != 0) OPresult = false;
-                    // The read-back values in vref and adcvalue are never checked; a failed write
+                    // The read-back values in vref and dacvalue are never checked; a failed write
                     // shows in its return code.
                     MCP2221.M_Mcp2221_GetDacVref(MCP2221Ptr, storage_select, ref vref);
-                    MCP2221.M_Mcp2221_GetDacValue(MCP2221Ptr, storage_select, ref adcvalue);
+                    MCP2221.M_Mcp2221_GetDacValue(MCP2221Ptr, storage_select, ref dacvalue);
                     if (MCP2221.M_Mcp2221_SetAdcVref(MCP2221Ptr, storage_select, (byte)3) != 0) OPresult = false;
                 }
                 else
