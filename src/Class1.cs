@@ -171,13 +171,13 @@ namespace PS2PROconfig
                     if (MCP2221.M_Mcp2221_SetGpioSettings(MCP2221Ptr, storage_select, enabled, direction, Outputvalues) != 0) OPresult = false;
                     // The DAC reference has to be set before the DAC value, so the value is
                     // applied against the intended reference.
-                    if (MCP2221.M_Mcp2221_SetDacVref(MCP2221Ptr, storage_select, (byte)3) != 0) OPresult = false;
-                    if (MCP2221.M_Mcp2221_SetDacValue(MCP2221Ptr, storage_select, (byte)2) != 0) OPresult = false;
+                    if (MCP2221.M_Mcp2221_SetDacVref(MCP2221Ptr, storage_select, 3) != 0) OPresult = false;
+                    if (MCP2221.M_Mcp2221_SetDacValue(MCP2221Ptr, storage_select, 2) != 0) OPresult = false;
                     // The read-back values in vref and dacvalue are never checked; a failed write
                     // shows in its return code.
                     MCP2221.M_Mcp2221_GetDacVref(MCP2221Ptr, storage_select, ref vref);
                     MCP2221.M_Mcp2221_GetDacValue(MCP2221Ptr, storage_select, ref dacvalue);
-                    if (MCP2221.M_Mcp2221_SetAdcVref(MCP2221Ptr, storage_select, (byte)3) != 0) OPresult = false;
+                    if (MCP2221.M_Mcp2221_SetAdcVref(MCP2221Ptr, storage_select, 3) != 0) OPresult = false;
                 }
                 else
                 {
