@@ -45,8 +45,8 @@ namespace PS2PROconfig
         
         
         private bool device_connected = false;
-        private byte[] PSbytes = new byte[24];
-        private byte[] Outbytes = new byte[24];
+        private byte[] PSbytes = new byte[ps_bytes];
+        private byte[] Outbytes = new byte[ps_bytes];
         private byte[] GPIOS = new byte[4];
         public IntPtr MCP2221Ptr;
         private System.Windows.Forms.Timer ledtimer = new System.Windows.Forms.Timer();
